@@ -1,4 +1,3 @@
-using Jaldatra.CydeTro.Models.Main;
 
 namespace Jaldatra.CydeTro.Models.Interfaces
 {

@@ -136,7 +136,7 @@ namespace Jaldatra.CydeTro.Views.Pages
 				TopBarSpaceVisibility = false;
 			}
             
-            FirstButtonCommand = new Command(delegate {
+            FirstButtonCommand = new Command(delegate () {
                 OnBackAction();
             });
 

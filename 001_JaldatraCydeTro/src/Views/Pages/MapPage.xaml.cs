@@ -7,6 +7,7 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace Jaldatra.CydeTro.Views.Pages
 {

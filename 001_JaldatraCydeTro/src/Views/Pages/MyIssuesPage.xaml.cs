@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jaldatra.CydeTro.Controllers;
 using Jaldatra.CydeTro.Models;
 using Jaldatra.CydeTro.Views.ViewCells;
 using Jaldatra.CydeTro.Utils;
@@ -200,17 +199,17 @@ namespace Jaldatra.CydeTro.Views.Pages
                 var issueTapped = (Issue)e.Item;
                 if (issueTapped.Delivered != null && issueTapped.Delivered == true)
                 {
-                    await Navigation.PushAsync(new FormPage(null, issueTapped), true);
+                    await Navigation.PushAsync(new FormPage(null, issueTapped, null, null), true);
                 }
                 else
                 {
                     if (issueTapped.StateName.ToLower() == "novo")
                     {
-                        await Navigation.PushAsync(new FormPage(null, issueTapped), true);
+                        await Navigation.PushAsync(new FormPage(null, issueTapped, null, null), true);
                     }
                     else
                     {
-                        await Navigation.PushAsync(new FormPage(null, issueTapped), true);
+                        await Navigation.PushAsync(new FormPage(null, issueTapped, null, null), true);
                     }
 
                 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Jaldatra.CydeTro.Models;
-using Jaldatra.CydeTro.Resources;
 using Jaldatra.CydeTro.Utils;
 using Jaldatra.CydeTro.Views.CustomViews;
 using Jaldatra.CydeTro.Views.Popups;
@@ -14,6 +13,8 @@ using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using Page = Xamarin.Forms.Page;
+using ListView = Xamarin.Forms.ListView;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace Jaldatra.CydeTro.Views.Pages {
   [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -275,7 +276,7 @@ namespace Jaldatra.CydeTro.Views.Pages {
 
         // The wait popup stays up for all delivery calls and the reload. It is closed on both the
         // success and error paths.
-        var diagPopup = new WaitPopup("A efetuar registo de entrega em:\n" + DeliveryPoint.Name);
+        var diagPopup = new WaitPopup("A efetuar registo de entrega em:\n" + DeliveryPoint.Name, false);
         await Navigation.PushPopupAsync(diagPopup);
 
         bool hadErrors = false;

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Jaldatra.CydeTro.Dependency_Services;
+using Jaldatra.CydeTro.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+
+namespace Jaldatra.CydeTro.Utils
+{
+    /// <summary>
+    /// Chamadas ao serviço web fora da thread principal. Cada uma lê o array "Data" da resposta e
+    /// devolve null (ou false) quando o serviço responde "Error" ou a chamada falha.
+    /// </summary>
+    public static class StaticMethods
+    {
+        // Categorias (sem ParentID) e tipos, pelo seu ID.
+        public static Dictionary<int, TypesWS> typesDic = new Dictionary<int, TypesWS>();
+
+        public static bool CheckConnection()
+        {
+            var networkConnection = DependencyService.Get<INetworkConnection>();
+            return networkConnection != null && networkConnection.CheckInternetConnection();
+        }
+
+        public static async Task GetTypes()
+        {
+            var types = await Task.Run(() =>
+            {
+                try
+                {
+                    return JsonConvert.DeserializeObject<JSONObjectList>(App.IssuesManager.GetTypesAndSubTypes(null)).DT;
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            });
+
+            if (types != null)
+            {
+                typesDic = types.ToDictionary(t => t.ID);
+            }
+        }
+
+        public static Task<List<Issue>> GetMyIssues()
+        {
+            int reportID = ConfigUtils.ReportID;
+            return GetData<Issue>(() => App.IssuesManager.GetMyIssues(reportID, null, null));
+        }
+
+        public static Task<List<Issue>> GetNonDeliveredIssues(int reportID, int? typeID = null)
+        {
+            return GetData<Issue>(() => App.IssuesManager.GetNonDeliveredIssues(reportID, null, typeID));
+        }
+
+        public static Task<List<DeliveryPoint>> ListDeliveryPoints()
+        {
+            return GetData<DeliveryPoint>(() => App.IssuesManager.ListDeliveryPoints());
+        }
+
+        // null quando o serviço não conhece o código.
+        public static async Task<DeliveryPoint> ListDeliveryPoint(string code)
+        {
+            var deliveryPoints = await GetData<DeliveryPoint>(() => App.IssuesManager.ListDeliveryPoint(code));
+            return deliveryPoints?.FirstOrDefault();
+        }
+
+        public static async Task<bool> SetDelivered(int issueID, decimal quantity, string qrCode)
+        {
+            return await GetData<JToken>(() => App.IssuesManager.SetDelivered(issueID, quantity, qrCode)) != null;
+        }
+
+        public static async Task<bool> DeleteIssue(int issueID)
+        {
+            int reportID = ConfigUtils.ReportID;
+            return await GetData<JToken>(() => App.IssuesManager.DeleteIssue(reportID, null, issueID)) != null;
+        }
+
+        static Task<List<T>> GetData<T>(Func<string> call)
+        {
+            return Task.Run(() =>
+            {
+                try
+                {
+                    var data = JObject.Parse(call())["Data"] as JArray;
+                    return data?.ToObject<List<T>>();
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            });
+        }
+    }
+}
