@@ -305,11 +305,12 @@ namespace Jaldatra.CydeTro.Views.Pages {
           await DisplayAlert("Informação", "As ocorrências foram entregues com sucesso.", "Ok");
           // When no issues remain, the page returns to the root instead of showing an empty list.
           if (Issues != null && Issues.Count > 0) {
-            // The box is reset without its handler, so no MarkIssue broadcast or list rebuild
-            // happens here.
+            // The box is reset without its handler, so no MarkIssue broadcast happens here; the
+            // marked list is rebuilt from the reloaded issues, whose new cells all start marked.
             SelectAllCheckBox.CheckedChanged -= SelectAllCheckBox_CheckedChanged;
             SelectAllCheckBox.Checked = true;
             SelectAllCheckBox.CheckedChanged += SelectAllCheckBox_CheckedChanged;
+            markedIssues = Issues.ToList();
             RefreshIssuesList();
           } else {
             await Navigation.PopToRootAsync();
@@ -322,6 +323,7 @@ namespace Jaldatra.CydeTro.Views.Pages {
           SelectAllCheckBox.CheckedChanged -= SelectAllCheckBox_CheckedChanged;
           SelectAllCheckBox.Checked = true;
           SelectAllCheckBox.CheckedChanged += SelectAllCheckBox_CheckedChanged;
+          markedIssues = Issues?.ToList() ?? new List<Issue>();
           RefreshIssuesList();
         }
 
