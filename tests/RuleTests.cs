@@ -41,7 +41,7 @@ public class RuleTests
             Sent, "! Atenção: Não foi possível obter a localização geográfica.", Sent,
         }, Phone.Alerts(screen));
         Assert.Contains("[IssueMap] map: centre none; pins: none", screen);
-        Assert.Equal(2, phone.Service.Issues.Values.Count(i => i.TypeName == "Sacos" && i.Photo.Length == 7));
+        Assert.Equal(2, phone.Service.Issues.Values.Count(i => i.TypeName == "Sacos" && i.Photo.Length == 7 && i.Latitude == null && i.Longitude == null));
     }
 
     [Fact]

@@ -167,14 +167,7 @@ class Gallery : IPhotoPickerService
 {
     public Task<Stream> GetImageStreamAsync()
     {
-        while (true)
-        {
-            string path = Program.Ask("gallery: file of the picture (empty: cancel)?");
-            if (path == "")
-                return Task.FromResult<Stream>(null);
-            if (File.Exists(path))
-                return Task.FromResult<Stream>(File.OpenRead(path));
-            Console.WriteLine("no such file: " + path);
-        }
+        string path = Plugin.DevicePrompt.AskPicture("gallery");
+        return Task.FromResult<Stream>(path == null ? null : File.OpenRead(path));
     }
 }

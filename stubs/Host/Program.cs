@@ -19,15 +19,6 @@ static class Program
 {
     static NavigationPage navigation;
 
-    public static string Ask(string question)
-    {
-        Console.Write("? " + question + " ");
-        string answer = Console.In.ReadLine() ?? "";
-        if (Console.IsInputRedirected)
-            Console.WriteLine(answer);
-        return answer.Trim();
-    }
-
     static void Main()
     {
         var mainThread = new MainThread();

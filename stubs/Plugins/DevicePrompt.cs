@@ -1,10 +1,11 @@
-// Part of the plugin stand-ins: the phone's camera, GPS and permission dialogs ask the user on the
-// console instead, one line an answer.
+// Part of the plugin stand-ins: the phone's camera, gallery, GPS and permission dialogs ask the
+// user on the console instead, one line an answer. The host's gallery asks through it too.
 using System;
+using System.IO;
 
 namespace Plugin
 {
-    static class DevicePrompt
+    public static class DevicePrompt
     {
         public static string Ask(string question)
         {
@@ -13,6 +14,18 @@ namespace Plugin
             if (Console.IsInputRedirected)
                 Console.WriteLine(answer);
             return answer.Trim();
+        }
+
+        /// <summary>The file of a picture, or null when the user cancels with an empty answer.</summary>
+        public static string AskPicture(string source)
+        {
+            while (true)
+            {
+                string path = Ask(source + ": file of the picture (empty: cancel)?");
+                if (path == "" || File.Exists(path))
+                    return path == "" ? null : path;
+                Console.WriteLine("no such file: " + path);
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for Plugin.Media: the camera. Taking a photo asks on the console for the file of the
 // picture; an empty answer is a cancelled capture (null).
-using System;
 using System.IO;
 using System.Threading.Tasks;
 using Plugin.Media.Abstractions;
@@ -36,15 +35,8 @@ namespace Plugin.Media
         {
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
-                while (true)
-                {
-                    string path = DevicePrompt.Ask("camera: file of the picture (empty: cancel)?");
-                    if (path == "")
-                        return Task.FromResult<MediaFile>(null);
-                    if (File.Exists(path))
-                        return Task.FromResult(new MediaFile(path));
-                    Console.WriteLine("no such file: " + path);
-                }
+                string path = DevicePrompt.AskPicture("camera");
+                return Task.FromResult(path == null ? null : new MediaFile(path));
             }
         }
     }

@@ -305,8 +305,8 @@ namespace Jaldatra.CydeTro.Views.Pages
                 WaitPopup wait = new WaitPopup("A enviar informação", false);
                 await Navigation.PushPopupAsync(wait, true);
 
-                decimal? latitude = Convert.ToDecimal(newIssue.Latitude);
-                decimal? longitude = Convert.ToDecimal(newIssue.Longitude);
+                decimal? latitude = (decimal?)newIssue.Latitude;
+                decimal? longitude = (decimal?)newIssue.Longitude;
 
                 // A stored ReportID of 0 means no earlier registration and is sent as null. The
                 // phone is optional and may be null. Quantity must have a value, because .Value
