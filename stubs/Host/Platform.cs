@@ -28,18 +28,6 @@ class MainThread : SynchronizationContext
 
     public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
-    public override void Send(SendOrPostCallback d, object state)
-    {
-        if (IsCurrent)
-        {
-            d(state);
-            return;
-        }
-        using var done = new ManualResetEventSlim();
-        Post(_ => { try { d(state); } finally { done.Set(); } }, null);
-        done.Wait();
-    }
-
     public override void OperationStarted() => Interlocked.Increment(ref operations);
 
     public override void OperationCompleted() => Interlocked.Decrement(ref operations);

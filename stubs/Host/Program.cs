@@ -6,7 +6,6 @@ using System.Globalization;
 using Jaldatra.CydeTro;
 using Jaldatra.CydeTro.Dependency_Services;
 using Jaldatra.CydeTro.Views.CustomViews;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -114,7 +113,7 @@ static class Program
     static IEnumerable<Element> Children(Element element) =>
         ((IElementController)element).LogicalChildren;
 
-    static string Name(Element element) => string.IsNullOrEmpty(element.StyleId) ? "" : $"[{element.StyleId}] ";
+    static string Name(Element element, string row) => string.IsNullOrEmpty(element.StyleId) ? "" : $"[{element.StyleId}{row}] ";
 
     static string Disabled(VisualElement element) => element.IsEnabled ? "" : " (read-only)";
 
@@ -124,7 +123,7 @@ static class Program
         var parts = new List<string>();
         if (element is VisualElement visual && !visual.IsVisible)
             return parts;
-        string name = Name(element).Replace("] ", row + "] ");
+        string name = Name(element, row);
         switch (element)
         {
             case Checkbox box:

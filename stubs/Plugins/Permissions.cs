@@ -8,7 +8,7 @@ namespace Plugin.Permissions.Abstractions
 {
     public enum Permission { Camera, Location, Storage }
 
-    public enum PermissionStatus { Denied, Granted, Unknown }
+    public enum PermissionStatus { Denied, Granted }
 }
 
 namespace Plugin.Permissions

@@ -35,27 +35,18 @@ namespace Xamarin.Forms.Maps
 
     public sealed class MapSpan
     {
-        const double MetersPerDegree = 111320;
-
-        public MapSpan(Position center, double latitudeDegrees, double longitudeDegrees)
+        MapSpan(Position center, double radiusMeters)
         {
             Center = center;
-            LatitudeDegrees = latitudeDegrees;
-            LongitudeDegrees = longitudeDegrees;
+            RadiusMeters = radiusMeters;
         }
 
         public Position Center { get; }
-        public double LatitudeDegrees { get; }
-        public double LongitudeDegrees { get; }
+        public double RadiusMeters { get; }
 
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius)
-        {
-            double degrees = 2 * radius.Meters / MetersPerDegree;
-            return new MapSpan(center, degrees, degrees / Math.Max(Math.Cos(center.Latitude * Math.PI / 180), 1e-6));
-        }
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius.Meters);
 
-        public MapSpan WithZoom(double zoomFactor) =>
-            new MapSpan(Center, LatitudeDegrees / zoomFactor, LongitudeDegrees / zoomFactor);
+        public MapSpan WithZoom(double zoomFactor) => new MapSpan(Center, RadiusMeters / zoomFactor);
     }
 
     public class Pin

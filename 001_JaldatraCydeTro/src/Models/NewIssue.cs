@@ -13,7 +13,6 @@ namespace Jaldatra.CydeTro.Models
         public double? Longitude { get; set; }
         public int CategoryID { get; set; }
         public int? Orientation { get; set; }
-        public string Platform { get; set; }
         public int TypeID { get; set; }
         public decimal? Quantity { get; set; }
 
@@ -28,7 +27,6 @@ namespace Jaldatra.CydeTro.Models
             Longitude = longitude;
             CategoryID = categoryID;
             Orientation = orientation;
-            Platform = platform;
             TypeID = typeID;
             Quantity = quantity;
         }

@@ -27,17 +27,7 @@ namespace Jaldatra.CydeTro.Utils
 
         public static async Task GetTypes()
         {
-            var types = await Task.Run(() =>
-            {
-                try
-                {
-                    return JsonConvert.DeserializeObject<JSONObjectList>(App.IssuesManager.GetTypesAndSubTypes(null)).DT;
-                }
-                catch (Exception)
-                {
-                    return null;
-                }
-            });
+            var types = await OffMainThread(() => JsonConvert.DeserializeObject<JSONObjectList>(App.IssuesManager.GetTypesAndSubTypes(null)).DT);
 
             if (types != null)
             {
@@ -81,12 +71,17 @@ namespace Jaldatra.CydeTro.Utils
 
         static Task<List<T>> GetData<T>(Func<string> call)
         {
+            return OffMainThread(() => (JObject.Parse(call())["Data"] as JArray)?.ToObject<List<T>>());
+        }
+
+        // Corre a chamada fora da thread principal; uma falha dá null.
+        static Task<T> OffMainThread<T>(Func<T> call) where T : class
+        {
             return Task.Run(() =>
             {
                 try
                 {
-                    var data = JObject.Parse(call())["Data"] as JArray;
-                    return data?.ToObject<List<T>>();
+                    return call();
                 }
                 catch (Exception)
                 {
