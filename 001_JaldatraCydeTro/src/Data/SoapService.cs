@@ -9,8 +9,8 @@ using Jaldatra.CydeTro.Utils;
 namespace Jaldatra.CydeTro.Data
 {
     /// <summary>
-    /// Cliente SOAP 1.1 do serviço web, em StaticKeys.SERVICE_URL. Cada operação envia os seus
-    /// parâmetros pelo nome e devolve o texto do elemento "...Result" da resposta.
+    /// SOAP 1.1 client of the web service at StaticKeys.SERVICE_URL. Each operation sends its
+    /// parameters by name and returns the text of the response's "...Result" element.
     /// </summary>
     public class SoapService : ISoapService
     {

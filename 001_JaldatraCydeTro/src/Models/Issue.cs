@@ -1,7 +1,7 @@
 namespace Jaldatra.CydeTro.Models
 {
     /// <summary>
-    /// Uma ocorrência tal como o serviço a devolve; a posição vem em texto (cultura invariante).
+    /// An occurrence as the service returns it; the position comes as text (invariant culture).
     /// </summary>
     public class Issue
     {

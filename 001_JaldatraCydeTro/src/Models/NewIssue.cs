@@ -1,7 +1,7 @@
 namespace Jaldatra.CydeTro.Models
 {
     /// <summary>
-    /// A ocorrência preparada no formulário, enviada na página dos dados pessoais.
+    /// The occurrence prepared in the form, sent from the personal data page.
     /// </summary>
     public class NewIssue
     {

@@ -4,8 +4,8 @@ using Plugin.Settings.Abstractions;
 namespace Jaldatra.CydeTro.Utils
 {
     /// <summary>
-    /// Dados guardados no telemóvel: o ReportID dado pelo serviço (0 = nunca reportou) e os
-    /// contactos do último envio.
+    /// Data kept on the phone: the ReportID given by the service (0 = never reported) and the
+    /// contacts of the last report sent.
     /// </summary>
     public static class ConfigUtils
     {

@@ -38,7 +38,7 @@ namespace Jaldatra.CydeTro.Utils
             return CheckPermissions(Permission.Location);
         }
 
-        // Pede a permissão quando ainda não foi concedida; true quando fica concedida.
+        // Asks for the permission when it is not granted yet; true once it is granted.
         static async Task<bool> CheckPermissions(Permission permission)
         {
             var status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);

@@ -9,7 +9,7 @@ namespace Jaldatra.CydeTro.Utils
         public static readonly Color BUTTON_TEXT_COLOR = Color.White;
         public static readonly Color LABEL_TEXT_COLOR = Color.FromHex("#333333");
 
-        // Endereço do serviço web; a definição CYDETRO_SERVICE_URL substitui o valor por omissão.
+        // Address of the web service; the CYDETRO_SERVICE_URL setting replaces the default.
         public static readonly string SERVICE_URL =
             Environment.GetEnvironmentVariable("CYDETRO_SERVICE_URL") ?? "http://localhost:5080/Service.asmx";
     }

@@ -11,12 +11,12 @@ using Xamarin.Forms;
 namespace Jaldatra.CydeTro.Utils
 {
     /// <summary>
-    /// Chamadas ao serviço web fora da thread principal. Cada uma lê o array "Data" da resposta e
-    /// devolve null (ou false) quando o serviço responde "Error" ou a chamada falha.
+    /// Calls to the web service off the main thread. Each one reads the response's "Data" array and
+    /// returns null (or false) when the service answers "Error" or the call fails.
     /// </summary>
     public static class StaticMethods
     {
-        // Categorias (sem ParentID) e tipos, pelo seu ID.
+        // Categories (no ParentID) and types, by their ID.
         public static Dictionary<int, TypesWS> typesDic = new Dictionary<int, TypesWS>();
 
         public static bool CheckConnection()
@@ -51,7 +51,7 @@ namespace Jaldatra.CydeTro.Utils
             return GetData<DeliveryPoint>(() => App.IssuesManager.ListDeliveryPoints());
         }
 
-        // null quando o serviço não conhece o código.
+        // null when the service does not know the code.
         public static async Task<DeliveryPoint> ListDeliveryPoint(string code)
         {
             var deliveryPoints = await GetData<DeliveryPoint>(() => App.IssuesManager.ListDeliveryPoint(code));
@@ -74,7 +74,7 @@ namespace Jaldatra.CydeTro.Utils
             return OffMainThread(() => (JObject.Parse(call())["Data"] as JArray)?.ToObject<List<T>>());
         }
 
-        // Corre a chamada fora da thread principal; uma falha dá null.
+        // Runs the call off the main thread; a failure gives null.
         static Task<T> OffMainThread<T>(Func<T> call) where T : class
         {
             return Task.Run(() =>

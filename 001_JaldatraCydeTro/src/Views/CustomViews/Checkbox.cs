@@ -4,8 +4,8 @@ using Xamarin.Forms;
 namespace Jaldatra.CydeTro.Views.CustomViews
 {
     /// <summary>
-    /// Caixa de seleção com imagem e texto. Um toque troca Checked; CheckedChanged avisa de cada
-    /// mudança, feita por toque ou por código.
+    /// Check box with an image and a text. A tap toggles Checked; CheckedChanged tells of each
+    /// change, made by a tap or by code.
     /// </summary>
     public class Checkbox : ContentView
     {

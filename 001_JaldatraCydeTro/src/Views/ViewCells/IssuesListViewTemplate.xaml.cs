@@ -7,8 +7,8 @@ using Xamarin.Forms.Xaml;
 namespace Jaldatra.CydeTro.Views.ViewCells
 {
     /// <summary>
-    /// Uma ocorrência da lista "As minhas ocorrências", com o botão que a apaga no serviço. Depois
-    /// de apagar envia "RefreshIssues", a que MyIssuesPage responde recarregando a lista.
+    /// An occurrence of the "As minhas ocorrências" list, with the button that deletes it at the
+    /// service. After deleting it sends "RefreshIssues", to which MyIssuesPage reloads the list.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IssuesListViewTemplate : ViewCell

@@ -7,14 +7,14 @@ using Xamarin.Forms.Xaml;
 namespace Jaldatra.CydeTro.Views.ViewCells
 {
     /// <summary>
-    /// Uma ocorrência por entregar: a marca e a quantidade. Avisa NonDeliveryIssuesPage com
-    /// "IssueMarked" [ID, marcada], "IssueQuantityChanged" [ID, quantidade] e
-    /// "IssueQuantityRemoved" ID, e segue o "MarkIssue" da página sem lhe responder.
+    /// An occurrence not yet delivered: its mark and its quantity. Tells NonDeliveryIssuesPage with
+    /// "IssueMarked" [ID, marked], "IssueQuantityChanged" [ID, quantity] and
+    /// "IssueQuantityRemoved" ID, and follows the page's "MarkIssue" without answering it.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NonDeliveryIssueViewCell : ViewCell
     {
-        // Enquanto true, as mudanças vêm do código e não do utilizador.
+        // While true, the changes come from code and not from the user.
         bool updating;
 
         public NonDeliveryIssueViewCell()
