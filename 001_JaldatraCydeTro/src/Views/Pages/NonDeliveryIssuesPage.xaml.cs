@@ -296,6 +296,8 @@ namespace Jaldatra.CydeTro.Views.Pages {
         // out either way.
         var nonDelIssues = await StaticMethods.GetNonDeliveredIssues(ConfigUtils.ReportID);
         Issues = nonDelIssues;
+        // The reloaded cells all start marked, so the marked list starts again from the new list.
+        markedIssues = Issues?.ToList() ?? new List<Issue>();
 
         if (!hadErrors) {
           await Navigation.PopAllPopupAsync();
@@ -305,12 +307,11 @@ namespace Jaldatra.CydeTro.Views.Pages {
           await DisplayAlert("Informação", "As ocorrências foram entregues com sucesso.", "Ok");
           // When no issues remain, the page returns to the root instead of showing an empty list.
           if (Issues != null && Issues.Count > 0) {
-            // The box is reset without its handler, so no MarkIssue broadcast happens here; the
-            // marked list is rebuilt from the reloaded issues, whose new cells all start marked.
+            // The box is reset without its handler, so no MarkIssue broadcast or list rebuild
+            // happens here.
             SelectAllCheckBox.CheckedChanged -= SelectAllCheckBox_CheckedChanged;
             SelectAllCheckBox.Checked = true;
             SelectAllCheckBox.CheckedChanged += SelectAllCheckBox_CheckedChanged;
-            markedIssues = Issues.ToList();
             RefreshIssuesList();
           } else {
             await Navigation.PopToRootAsync();
@@ -323,7 +324,6 @@ namespace Jaldatra.CydeTro.Views.Pages {
           SelectAllCheckBox.CheckedChanged -= SelectAllCheckBox_CheckedChanged;
           SelectAllCheckBox.Checked = true;
           SelectAllCheckBox.CheckedChanged += SelectAllCheckBox_CheckedChanged;
-          markedIssues = Issues?.ToList() ?? new List<Issue>();
           RefreshIssuesList();
         }
 
