@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace Jaldatra.CydeTro.Views.CustomViews
 {
     /// <summary>
-    /// Check box with an image and a text. A tap toggles Checked; CheckedChanged tells of each
+    /// Check box with an image and a text. A tap toggles Checked; CheckedChanged reports each
     /// change, made by a tap or by code.
     /// </summary>
     public class Checkbox : ContentView

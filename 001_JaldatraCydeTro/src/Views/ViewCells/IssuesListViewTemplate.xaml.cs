@@ -7,8 +7,8 @@ using Xamarin.Forms.Xaml;
 namespace Jaldatra.CydeTro.Views.ViewCells
 {
     /// <summary>
-    /// An occurrence of the "As minhas ocorrências" list, with the button that deletes it at the
-    /// service. After deleting it sends "RefreshIssues", to which MyIssuesPage reloads the list.
+    /// An occurrence of the "As minhas ocorrências" list, with the button that deletes it from the
+    /// service. After deleting it sends "RefreshIssues", which MyIssuesPage answers by reloading the list.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IssuesListViewTemplate : ViewCell

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace Jaldatra.CydeTro.Views.ViewCells
 {
     /// <summary>
-    /// An occurrence not yet delivered: its mark and its quantity. Tells NonDeliveryIssuesPage with
+    /// An occurrence not yet delivered: its mark and its quantity. Notifies NonDeliveryIssuesPage with
     /// "IssueMarked" [ID, marked], "IssueQuantityChanged" [ID, quantity] and
     /// "IssueQuantityRemoved" ID, and follows the page's "MarkIssue" without answering it.
     /// </summary>
