@@ -231,8 +231,7 @@ namespace Jaldatra.CydeTro.Views.Pages
             // thumbnail.
             if (resizedImage != null)
             {
-                Stream _stream = new MemoryStream(resizedImage);
-				MainImage.Source = ImageSource.FromStream(() => { return _stream; });
+				MainImage.Source = ImageSource.FromStream(() => { return new MemoryStream(resizedImage); });
             }
 
 			// This call is not awaited, so the constructor finishes before the pickers are filled.
@@ -382,6 +381,9 @@ namespace Jaldatra.CydeTro.Views.Pages
 						}
 						catch (Exception ex) 
 						{
+							// Text that is not a number, such as "abc", is asked for again.
+							await DisplayAlert("Atenção", "Introduza a quantidade", "Ok");
+							return;
 						}
 					}
 					else
