@@ -119,6 +119,14 @@ namespace Jaldatra.CydeTro.Views.Pages
             TopBarSpaceColor = GeneralUtils.ChangeTopBarBackground();
             TopBarColor = GeneralUtils.ChangeTopBarBackground();
 
+            IssuesListView.ItemSelected += (senderSelected, eSelected) =>
+            {
+                var t = (ListView)senderSelected;
+                // Clearing the selection keeps the tapped row from staying highlighted. Taps are
+                // handled by ItemTapped, not by selection.
+                t.SelectedItem = null;
+            };
+
             // Each "RefreshIssues" message sent by an IssuesListViewTemplate cell reloads the list
             // from the source. A wait popup stays on screen while the reload runs.
             MessagingCenter.Subscribe<IssuesListViewTemplate>(this, "RefreshIssues", async (sender) =>
@@ -172,13 +180,6 @@ namespace Jaldatra.CydeTro.Views.Pages
 
         private void RefreshIssuesList()
         {
-            IssuesListView.ItemSelected += (senderSelected, eSelected) =>
-            {
-                var t = (ListView)senderSelected;
-                // Clearing the selection keeps the tapped row from staying highlighted. Taps are
-                // handled by ItemTapped, not by selection.
-                t.SelectedItem = null;
-            };
             // Each row uses the same cell type whose "RefreshIssues" message this page subscribes
             // to.
             IssuesListView.ItemTemplate = new DataTemplate(typeof(IssuesListViewTemplate));

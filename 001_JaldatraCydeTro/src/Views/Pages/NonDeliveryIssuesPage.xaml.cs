@@ -129,6 +129,11 @@ namespace Jaldatra.CydeTro.Views.Pages {
       // MarkIssue or rebuild markedIssues.
       SelectAllCheckBox.CheckedChanged += SelectAllCheckBox_CheckedChanged;
 
+      // Clears the selection right away, so tapping a row never leaves it highlighted.
+      IssuesListView.ItemSelected += (senderSelected, eSelected) => {
+        ((ListView) senderSelected).SelectedItem = null;
+      };
+
       DeliveryButton.HeightRequest = 50;
       DeliveryButton.BorderColor = StaticKeys.BUTTON_BACKGROUND_COLOR;
       DeliveryButton.BorderWidth = 10;
@@ -247,11 +252,6 @@ namespace Jaldatra.CydeTro.Views.Pages {
     }
 
     private void RefreshIssuesList() {
-      // Clears the selection right away, so tapping a row never leaves it highlighted.
-      IssuesListView.ItemSelected += (senderSelected, eSelected) => {
-        ((ListView) senderSelected).SelectedItem = null;
-      };
-
       IssuesListView.ItemTemplate = new DataTemplate(typeof(NonDeliveryIssueViewCell));
       IssuesListView.ItemsSource = Issues;
     }
