@@ -98,8 +98,11 @@ namespace Jaldatra.CydeTro.Views.Pages
 
             // ZXing raises OnScanResult off the UI thread, so the handler moves to the main thread
             // before touching the view. Analyzing and scanning stop first so further frames raise
-            // no more results while this one is handled.
+            // no more results while this one is handled. A result already queued before that is
+            // dropped, so one code is handed on once.
             zxing.OnScanResult += (result) => Device.BeginInvokeOnMainThread(() => {
+                if (!zxing.IsAnalyzing)
+                    return;
                 zxing.IsAnalyzing = false;
                 zxing.IsScanning = false;
                 try
