@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using CydeTroService;
 
 namespace JaldatraCydeTro.Tests;
@@ -16,6 +17,10 @@ public sealed class Phone : IDisposable
 
     public WebService Service { get; }
     public string Photo { get; }
+
+    /// <summary>A line of Run: from there on the service's port takes connections and closes them unanswered.</summary>
+    public const string ServiceFails = "# the service fails";
+    TcpListener failing;
 
     public Phone()
     {
@@ -39,12 +44,24 @@ public sealed class Phone : IDisposable
         start.Environment["CYDETRO_SERVICE_URL"] = $"http://localhost:{port}/Service.asmx";
         start.Environment["XDG_DATA_HOME"] = folder;
         using var host = Process.Start(start);
-        var output = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write(string.Join("\n", lines) + "\n");
+        var output = new StringBuilder();
+        var reading = Task.Run(() => { for (int c; (c = host.StandardOutput.Read()) >= 0;) lock (output) output.Append((char)c); });
+        foreach (string line in lines)
+        {
+            host.StandardInput.Write(line + "\n");
+            if (line != ServiceFails)
+                continue;
+            Assert.True(SpinWait.SpinUntil(() => { lock (output) return output.ToString().Contains("> " + line); }, 60000));
+            Service.Stop();
+            failing = new TcpListener(IPAddress.Loopback, port);
+            failing.Start();
+            Task.Run(() => { try { while (true) failing.AcceptSocket().Close(); } catch (Exception) { } });
+        }
         host.StandardInput.Close();
         Assert.True(host.WaitForExit(90000), "the host did not end");
-        Assert.DoesNotContain("exception", output.Result);
-        return output.Result;
+        reading.Wait();
+        Assert.DoesNotContain("exception", output.ToString());
+        return output.ToString();
     }
 
     /// <summary>A whole report; the first one of a start also answers the permission requests.</summary>
@@ -70,6 +87,7 @@ public sealed class Phone : IDisposable
     public void Dispose()
     {
         Service.Stop();
+        failing?.Stop();
         Directory.Delete(folder, true);
     }
 }

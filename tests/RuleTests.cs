@@ -13,13 +13,14 @@ public class RuleTests
         using var phone = new Phone();
         string screen = phone.Run("tap Reportar", "tap Tirar foto", "y", phone.Photo, "y", "38.7 -9.1", "tap Selecionar ponto",
             "tap Seguinte", "pick categoriesPicker 3", "tap Seguinte", "pick typesPicker 1", "tap Seguinte",
-            "type QuantityEntry 0", "tap Seguinte", "type QuantityEntry  ", "tap Seguinte", "type QuantityEntry 2", "tap Seguinte",
+            "type QuantityEntry 0", "tap Seguinte", "type QuantityEntry  ", "tap Seguinte", "type QuantityEntry abc", "tap Seguinte",
+            "type QuantityEntry 2", "tap Seguinte",
             "tap Enviar", "type NameEntry Boa Esperança", "tap Enviar");
 
         Assert.Equal(new[]
         {
             "! Informação: Selecione uma Categoria", "! Informação: Selecione um Tipo", "! Informação: Introduza a quantidade",
-            "! Atenção: A quantidade tem de ser superior a zero.", "! Atenção: Introduza a quantidade",
+            "! Atenção: A quantidade tem de ser superior a zero.", "! Atenção: Introduza a quantidade", "! Atenção: Introduza a quantidade",
             "! Atenção: Introduza o nome do barco.", "! Atenção: Introduza o seu e-mail.",
         }, Phone.Alerts(screen));
         Assert.Contains("[typesPicker] picker:  <1 Latas>", Phone.After(screen, "pick categoriesPicker 3"));
@@ -55,6 +56,26 @@ public class RuleTests
         Assert.Equal(new[] { "! Atenção: Os seus dados ainda não estão gravados. Reporte uma ocorrência primeiro!", Sent }, Phone.Alerts(first));
         Assert.Equal(new[] { Offline, Offline }, Phone.Alerts(offline));
         Assert.Contains("=== MainPage ===", Phone.After(offline, "tap Entregas"));
+    }
+
+    [Fact]
+    public void WhenTheServiceFailsDeliveryAndReportShowTheirErrorsAndTheAppGoesOn()
+    {
+        using var phone = new Phone();
+        string screen = phone.Run([.. phone.Report(true), "tap Entregas", "y", "type DeliveryPointCodeEntry PENICHE-01", "tap Validar",
+                                   Phone.ServiceFails, "tap Entregar", "tap SelectAllCheckBox", "tap SelectAllCheckBox", "tap BackButton",
+                                   .. phone.Report(false)]);
+
+        Assert.Equal(new[]
+        {
+            Sent, "! Atenção: Ocorreu um erro ao tentar efetuar o registo de entrega. Tente outra vez por favor.",
+            "! Erro: Não foi possível reportar a questão. Por favor tente mais tarde",
+        }, Phone.Alerts(screen));
+        Assert.Contains("[SelectAllCheckBox] [x] Selecionar todas\n  [IssuesListView] list: 0 rows", Phone.After(screen, "tap SelectAllCheckBox"));
+        string sent = Phone.After(screen, "tap Enviar");
+        Assert.Contains("=== MyDataPage ===", sent);
+        Assert.DoesNotContain("(popup open)", sent);
+        Assert.False(Assert.Single(phone.Service.Issues.Values).Delivered);
     }
 
     [Fact]

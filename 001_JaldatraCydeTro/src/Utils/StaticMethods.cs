@@ -75,7 +75,7 @@ namespace Jaldatra.CydeTro.Utils
         }
 
         // Runs the call off the main thread; a failure gives null.
-        static Task<T> OffMainThread<T>(Func<T> call) where T : class
+        public static Task<T> OffMainThread<T>(Func<T> call) where T : class
         {
             return Task.Run(() =>
             {

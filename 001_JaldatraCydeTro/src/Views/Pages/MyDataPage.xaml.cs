@@ -2,6 +2,7 @@ using System;
 using Jaldatra.CydeTro.Models;
 using Jaldatra.CydeTro.Utils;
 using Jaldatra.CydeTro.Views.Popups;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.DeviceInfo;
 using Rg.Plugins.Popup.Extensions;
@@ -311,18 +312,26 @@ namespace Jaldatra.CydeTro.Views.Pages
                 // A stored ReportID of 0 means no earlier registration and is sent as null. The
                 // phone is optional and may be null. Quantity must have a value, because .Value
                 // throws InvalidOperationException otherwise. ResizedImage must also be non-null,
-                // since its Length is read.
-                string responseFromWebService = App.IssuesManager.ReportIssueAndRegisterUser( ConfigUtils.ReportID == 0 ? (int?)null : ConfigUtils.ReportID, NameEntry.Text, EmailEntry.Text, "",PhoneEntry.Text, (int?)null,
+                // since its Length is read. The call runs off the main thread, and a failed call
+                // gives null.
+                string responseFromWebService = await StaticMethods.OffMainThread(() => App.IssuesManager.ReportIssueAndRegisterUser( ConfigUtils.ReportID == 0 ? (int?)null : ConfigUtils.ReportID, NameEntry.Text, EmailEntry.Text, "",PhoneEntry.Text, (int?)null,
                                                                                               newIssue.Subject, newIssue.Message, newIssue.FileName, newIssue.ResizedImage, "image/jpeg", newIssue.ResizedImage.Length,
-                                                                                              latitude, longitude, newIssue.CategoryID, newIssue.Orientation, CrossDeviceInfo.Current.Id, newIssue.TypeID, newIssue.Quantity.Value);
+                                                                                              latitude, longitude, newIssue.CategoryID, newIssue.Orientation, CrossDeviceInfo.Current.Id, newIssue.TypeID, newIssue.Quantity.Value));
 
                 // A null or empty reply is treated like a failed registration.
                 if (!string.IsNullOrEmpty(responseFromWebService))
                 {
-                    var issues = JObject.Parse(responseFromWebService);
-                    var issue = (JArray)issues["Data"];
+                    JObject issues = null;
+                    try
+                    {
+                        issues = JObject.Parse(responseFromWebService);
+                    }
+                    catch (JsonReaderException)
+                    {
+                    }
+                    var issue = issues?["Data"] as JArray;
                     // Success is judged only by the presence of a "Data" array. A reply without
-                    // one takes the same error path as an empty reply.
+                    // one, or one that is not JSON, takes the same error path as an empty reply.
                     if (issue != null)
                     {
                         // Every exit after the send closes the waiting popup and clears

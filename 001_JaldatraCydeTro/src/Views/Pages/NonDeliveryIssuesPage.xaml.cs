@@ -293,11 +293,11 @@ namespace Jaldatra.CydeTro.Views.Pages {
         }
 
         // The list is reloaded whether or not errors occurred, so issues that were delivered drop
-        // out either way.
+        // out either way. A failed reload leaves an empty list, not a null one.
         var nonDelIssues = await StaticMethods.GetNonDeliveredIssues(ConfigUtils.ReportID);
-        Issues = nonDelIssues;
+        Issues = nonDelIssues ?? new List<Issue>();
         // The reloaded cells all start marked, so the marked list starts again from the new list.
-        markedIssues = Issues?.ToList() ?? new List<Issue>();
+        markedIssues = Issues.ToList();
 
         if (!hadErrors) {
           await Navigation.PopAllPopupAsync();
