@@ -306,7 +306,7 @@ namespace Jaldatra.CydeTro.Views.Pages {
           App.IsWaitPopupOpen = false;
           await DisplayAlert("Informação", "As ocorrências foram entregues com sucesso.", "Ok");
           // When no issues remain, the page returns to the root instead of showing an empty list.
-          if (Issues != null && Issues.Count > 0) {
+          if (Issues.Count > 0) {
             // The box is reset without its handler, so no MarkIssue broadcast or list rebuild
             // happens here.
             SelectAllCheckBox.CheckedChanged -= SelectAllCheckBox_CheckedChanged;
