@@ -31,7 +31,7 @@ namespace Jaldatra.CydeTro.Views.Pages
             // The iPhone X gets a larger top margin and a bottom margin so the logo and footer
             // stay clear of the notch and the home indicator. Android and other iPhones get 20 at
             // the top only.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 if (App.IsIphoneX)
                 {
@@ -125,7 +125,7 @@ namespace Jaldatra.CydeTro.Views.Pages
         {
             // Only Android asks for the camera permission here; other platforms go straight to the
             // reader page.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 bool result = await GeneralUtils.CheckCameraPermissions();
                 if (!result)

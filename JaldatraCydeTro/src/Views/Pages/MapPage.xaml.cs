@@ -99,7 +99,7 @@ namespace Jaldatra.CydeTro.Views.Pages
 
             // With the navigation bar hidden, going back is done through FirstButtonCommand.
             NavigationPage.SetHasNavigationBar(this, false);
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 if (App.IsIphoneX)
                 {

@@ -91,7 +91,7 @@ namespace Jaldatra.CydeTro.Views.Pages
             NavigationPage.SetHasNavigationBar(this, false);
             // On iOS a spacer above the top bar takes the place of the status bar area. iPhone X
             // uses 40, other iPhones use 20, and the spacer is hidden on every other platform.
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 if (App.IsIphoneX)
                 {
