@@ -17,28 +17,28 @@ namespace Jaldatra.CydeTro.Views.Pages
     public partial class DeliveryPointReaderPage : ContentPage, IDeliveryPointClickable
     {
 
-        public static readonly BindableProperty TopBarSpaceColorProperty = BindableProperty.Create("TopBarSpaceColor", typeof(Color), typeof(DeliveryPointReaderPage), GeneralUtils.ChangeTopBarBackground(), BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarSpaceColorProperty = BindableProperty.Create("TopBarSpaceColor", typeof(Color), typeof(DeliveryPointReaderPage), GeneralUtils.ChangeTopBarBackground(), BindingMode.TwoWay);
         public Color TopBarSpaceColor { get { return (Color)GetValue(TopBarSpaceColorProperty); } set { SetValue(TopBarSpaceColorProperty, value); } }
-        public static readonly BindableProperty TopBarSpaceHeightProperty = BindableProperty.Create("TopBarSpaceHeight", typeof(int), typeof(DeliveryPointReaderPage), 20, BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarSpaceHeightProperty = BindableProperty.Create("TopBarSpaceHeight", typeof(int), typeof(DeliveryPointReaderPage), 20, BindingMode.TwoWay);
         public int TopBarSpaceHeight { get { return (int)GetValue(TopBarSpaceHeightProperty); } set { SetValue(TopBarSpaceHeightProperty, value); } }
-        public static readonly BindableProperty TopBarColorProperty = BindableProperty.Create("TopBarColor", typeof(Color), typeof(DeliveryPointReaderPage), GeneralUtils.ChangeTopBarBackground(), BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarColorProperty = BindableProperty.Create("TopBarColor", typeof(Color), typeof(DeliveryPointReaderPage), GeneralUtils.ChangeTopBarBackground(), BindingMode.TwoWay);
         public Color TopBarColor { get { return (Color)GetValue(TopBarColorProperty); } set { SetValue(TopBarColorProperty, value); } }
-        public static readonly BindableProperty TopBarSpaceVisibilityProperty = BindableProperty.Create("TopBarSpaceVisibility", typeof(bool), typeof(DeliveryPointReaderPage), false, BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarSpaceVisibilityProperty = BindableProperty.Create("TopBarSpaceVisibility", typeof(bool), typeof(DeliveryPointReaderPage), false, BindingMode.TwoWay);
         public bool TopBarSpaceVisibility { get { return (bool)GetValue(TopBarSpaceVisibilityProperty); } set { SetValue(TopBarSpaceVisibilityProperty, value); } }
 
-        public static readonly BindableProperty FirstButtonWidthProperty = BindableProperty.Create("FirstButtonWidth", typeof(int), typeof(DeliveryPointReaderPage), PageTemplateUtils.CalculateButtonWidth(), BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty FirstButtonWidthProperty = BindableProperty.Create("FirstButtonWidth", typeof(int), typeof(DeliveryPointReaderPage), PageTemplateUtils.CalculateButtonWidth(), BindingMode.TwoWay);
         public int FirstButtonWidth { get { return (int)GetValue(FirstButtonWidthProperty); } set { SetValue(FirstButtonWidthProperty, value); } }
 
-        public static readonly BindableProperty FirstButtonCommandProperty = BindableProperty.Create("FirstButtonCommand", typeof(ICommand), typeof(DeliveryPointReaderPage), null, BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty FirstButtonCommandProperty = BindableProperty.Create("FirstButtonCommand", typeof(ICommand), typeof(DeliveryPointReaderPage), null, BindingMode.TwoWay);
         public ICommand FirstButtonCommand { get { return (ICommand)GetValue(FirstButtonCommandProperty); } set { SetValue(FirstButtonCommandProperty, value); } }
 
-        public static readonly BindableProperty TopBarLabelTextProperty = BindableProperty.Create("TopBarLabelText", typeof(string), typeof(DeliveryPointReaderPage), "Pontos de entrega", BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarLabelTextProperty = BindableProperty.Create("TopBarLabelText", typeof(string), typeof(DeliveryPointReaderPage), "Pontos de entrega", BindingMode.TwoWay);
         public string TopBarLabelText { get { return (string)GetValue(TopBarLabelTextProperty); } set { SetValue(TopBarLabelTextProperty, value); } }
         /// <summary>
         /// A static default is computed once, when the type is initialized. Later changes to
         /// App.ScreenWidth do not alter this default.
         /// </summary>
-        public static readonly BindableProperty TopBarLabelWidthProperty = BindableProperty.Create("TopBarLabelWidth", typeof(int), typeof(DeliveryPointReaderPage), App.ScreenWidth, BindingMode.TwoWay, null, null, null);
+        public static readonly BindableProperty TopBarLabelWidthProperty = BindableProperty.Create("TopBarLabelWidth", typeof(int), typeof(DeliveryPointReaderPage), App.ScreenWidth, BindingMode.TwoWay);
         public int TopBarLabelWidth { get { return (int)GetValue(TopBarLabelWidthProperty); } set { SetValue(TopBarLabelWidthProperty, value); } }
 
         private ZXingScannerView zxing;
@@ -114,7 +114,7 @@ namespace Jaldatra.CydeTro.Views.Pages
                         // code after this page has left the stack.
                         Device.BeginInvokeOnMainThread(async () => {
                             await Navigation.PopAsync();
-                            QRCodeRead.OnQRCodeRead(result.Text.ToString());
+                            QRCodeRead.OnQRCodeRead(result.Text);
                         });
 
                     }
@@ -217,7 +217,7 @@ namespace Jaldatra.CydeTro.Views.Pages
                         zxing.IsAnalyzing = false;
                         zxing.IsScanning = false;
                         await Navigation.PopAsync();
-                        QRCodeRead.OnQRCodeRead(DeliveryPointCodeEntry.Text.ToString());
+                        QRCodeRead.OnQRCodeRead(DeliveryPointCodeEntry.Text);
                     });
                 }
             }

@@ -373,7 +373,7 @@ namespace Jaldatra.CydeTro.Views.Pages
 						try
 						{
 							// Zero and negative values, such as "0" or "-2", are rejected.
-							if (decimal.Parse(QuantityEntry.Text.ToString()) <= 0)
+							if (decimal.Parse(QuantityEntry.Text) <= 0)
 							{
 								await DisplayAlert("Atenção", "A quantidade tem de ser superior a zero.", "Ok");
 								return;
@@ -417,7 +417,7 @@ namespace Jaldatra.CydeTro.Views.Pages
 			// A new GUID gives every photo a distinct file name, for example "<guid>.jpg".
 			var newIssue = new NewIssue("", MessageEditor.Text, _resizedImage,
 										Guid.NewGuid().ToString() + ".jpg", latitude, longitude,
-										category.ID, null, "android", type.ID, decimal.Parse(QuantityEntry.Text.ToString()));
+										category.ID, null, "android", type.ID, decimal.Parse(QuantityEntry.Text));
 
 			await Navigation.PushAsync(new MyDataPage(newIssue));
 		}

@@ -314,7 +314,7 @@ namespace Jaldatra.CydeTro.Views.Pages
                 // throws InvalidOperationException otherwise. ResizedImage must also be non-null,
                 // since its Length is read. The call runs off the main thread, and a failed call
                 // gives null.
-                string responseFromWebService = await StaticMethods.OffMainThread(() => App.IssuesManager.ReportIssueAndRegisterUser( ConfigUtils.ReportID == 0 ? (int?)null : ConfigUtils.ReportID, NameEntry.Text, EmailEntry.Text, "",PhoneEntry.Text, (int?)null,
+                string responseFromWebService = await StaticMethods.OffMainThread(() => App.IssuesManager.ReportIssueAndRegisterUser( ConfigUtils.ReportID == 0 ? (int?)null : ConfigUtils.ReportID, NameEntry.Text, EmailEntry.Text, "",PhoneEntry.Text, null,
                                                                                               newIssue.Subject, newIssue.Message, newIssue.FileName, newIssue.ResizedImage, "image/jpeg", newIssue.ResizedImage.Length,
                                                                                               latitude, longitude, newIssue.CategoryID, newIssue.Orientation, CrossDeviceInfo.Current.Id, newIssue.TypeID, newIssue.Quantity.Value));
 
@@ -345,11 +345,11 @@ namespace Jaldatra.CydeTro.Views.Pages
                         // reports reuse this registration instead of sending null. The contact
                         // fields are saved only after the service has answered with data.
                         ConfigUtils.ReportID = Convert.ToInt32(issue[0]["ReportedBy"]);
-                        ConfigUtils.Name = NameEntry.Text.ToString();
-                        ConfigUtils.Email = EmailEntry.Text.ToString();
+                        ConfigUtils.Name = NameEntry.Text;
+                        ConfigUtils.Email = EmailEntry.Text;
                         // The phone was never required, so a blank entry is stored as an empty
                         // string rather than null.
-                        ConfigUtils.Phone = (PhoneEntry.Text ?? "").ToString();
+                        ConfigUtils.Phone = PhoneEntry.Text ?? "";
 
                         await Navigation.PopToRootAsync();
                     }

@@ -231,7 +231,7 @@ namespace Jaldatra.CydeTro.Views.Pages {
     /// and unticking leaves none.
     /// </summary>
     void SelectAllCheckBox_CheckedChanged(object sender, System.EventArgs e) {
-      MessagingCenter.Send<NonDeliveryIssuesPage, bool>(this, "MarkIssue", (bool) SelectAllCheckBox.Checked);
+      MessagingCenter.Send<NonDeliveryIssuesPage, bool>(this, "MarkIssue", SelectAllCheckBox.Checked);
 
       markedIssues.Clear();
 
