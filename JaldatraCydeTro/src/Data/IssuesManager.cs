@@ -22,19 +22,16 @@ namespace Jaldatra.CydeTro.Data
         /// </summary>
         public string ReportIssueAndRegisterUser(int? ReporterID, string Name, string Email, string Password, string PhoneNumber, int? AccountID, string Subject, string Message, string FileName, Byte[] File, string FileType, int FileLength, decimal? Latitude, decimal? Longitude, int? CategoryID, int? ImageRotation, string Device, int? TypeID, decimal Quantity)
         {
-            var response = soapService.ReportIssueAndRegisterUser(ReporterID, Name, Email, Password, PhoneNumber, AccountID, Subject, Message, FileName, File, FileType, FileLength, Latitude, Longitude, CategoryID, ImageRotation, Device, TypeID, Quantity);
-            return response;
+            return soapService.ReportIssueAndRegisterUser(ReporterID, Name, Email, Password, PhoneNumber, AccountID, Subject, Message, FileName, File, FileType, FileLength, Latitude, Longitude, CategoryID, ImageRotation, Device, TypeID, Quantity);
         }
 
         public string GetTypesAndSubTypes([XmlElement(IsNullable = true)] int? AccountID)
         {
-            var response = soapService.GetTypesAndSubTypes(AccountID);
-            return response;
+            return soapService.GetTypesAndSubTypes(AccountID);
         }
         public string GetMyIssues(int ReporterID, int? AccountID, int? TypeID)
         {
-            var response = soapService.GetMyIssues(ReporterID, AccountID, TypeID);
-            return response;
+            return soapService.GetMyIssues(ReporterID, AccountID, TypeID);
         }
 
         /// <summary>
@@ -43,31 +40,26 @@ namespace Jaldatra.CydeTro.Data
         /// </summary>
         public string DeleteIssue(int ReporterID, int? AccountID, int IssueID)
         {
-            var response = soapService.DeleteIssue(ReporterID, AccountID, IssueID);
-            return response;
+            return soapService.DeleteIssue(ReporterID, AccountID, IssueID);
         }
         public string GetNonDeliveredIssues(int ReporterID, int? AccountID, int? TypeID)
         {
-            var response = soapService.GetNonDeliveredIssues(ReporterID, AccountID, TypeID);
-            return response;
+            return soapService.GetNonDeliveredIssues(ReporterID, AccountID, TypeID);
         }
         public string ListDeliveryPoints()
         {
-            var response = soapService.ListDeliveryPoints();
-            return response;
+            return soapService.ListDeliveryPoints();
         }
         public string ListDeliveryPoint(string qrCode)
         {
-            var response = soapService.ListDeliveryPoint(qrCode);
-            return response;
+            return soapService.ListDeliveryPoint(qrCode);
         }
         /// <summary>
         /// Quantity and qrCode are forwarded without any range or null checks.
         /// </summary>
         public string SetDelivered(int issueID, decimal quantity, string qrCode)
         {
-            var response = soapService.SetDelivered(issueID, quantity, qrCode);
-            return response;
+            return soapService.SetDelivered(issueID, quantity, qrCode);
         }
     }
 }

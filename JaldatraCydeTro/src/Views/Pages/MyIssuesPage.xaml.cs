@@ -121,10 +121,9 @@ namespace Jaldatra.CydeTro.Views.Pages
 
             IssuesListView.ItemSelected += (senderSelected, eSelected) =>
             {
-                var t = (ListView)senderSelected;
                 // Clearing the selection keeps the tapped row from staying highlighted. Taps are
                 // handled by ItemTapped, not by selection.
-                t.SelectedItem = null;
+                ((ListView)senderSelected).SelectedItem = null;
             };
 
             // Each "RefreshIssues" message sent by an IssuesListViewTemplate cell reloads the list
