@@ -266,9 +266,9 @@ namespace Jaldatra.CydeTro.Views.Pages
 
 				// listCategories is filled in the same loop and order as categoriesPicker.Items,
 				// so a picker index is also a list index.
-				var type = listCategories[categoriesPicker.SelectedIndex];
+				var category = listCategories[categoriesPicker.SelectedIndex];
 
-				foreach (KeyValuePair<int, TypesWS> kv in StaticMethods.typesDic.Where(t => t.Value.ParentID == type.ID).ToList())
+				foreach (KeyValuePair<int, TypesWS> kv in StaticMethods.typesDic.Where(t => t.Value.ParentID == category.ID).ToList())
 				{
 					typesPicker.Items.Add(kv.Value.Name);
 					listTypes.Add(kv.Value);

@@ -321,18 +321,18 @@ namespace Jaldatra.CydeTro.Views.Pages
                 // A null or empty reply is treated like a failed registration.
                 if (!string.IsNullOrEmpty(responseFromWebService))
                 {
-                    JObject issues = null;
+                    JObject reply = null;
                     try
                     {
-                        issues = JObject.Parse(responseFromWebService);
+                        reply = JObject.Parse(responseFromWebService);
                     }
                     catch (JsonReaderException)
                     {
                     }
-                    var issue = issues?["Data"] as JArray;
+                    var data = reply?["Data"] as JArray;
                     // Success is judged only by the presence of a "Data" array. A reply without
                     // one, or one that is not JSON, takes the same error path as an empty reply.
-                    if (issue != null)
+                    if (data != null)
                     {
                         // Every exit after the send closes the waiting popup and clears
                         // App.IsWaitPopupOpen before any alert, so the popup never stays open over
@@ -344,7 +344,7 @@ namespace Jaldatra.CydeTro.Views.Pages
                         // The ReportedBy id from the first returned item is stored so later
                         // reports reuse this registration instead of sending null. The contact
                         // fields are saved only after the service has answered with data.
-                        ConfigUtils.ReportID = Convert.ToInt32(issue[0]["ReportedBy"]);
+                        ConfigUtils.ReportID = Convert.ToInt32(data[0]["ReportedBy"]);
                         ConfigUtils.Name = NameEntry.Text;
                         ConfigUtils.Email = EmailEntry.Text;
                         // The phone was never required, so a blank entry is stored as an empty
